@@ -418,9 +418,10 @@ namespace RUIANSearchAddin.Helpers
                         geometryCollection.AddGeometry(feat.ShapeCopy, Type.Missing, Type.Missing);
                 }
 
-                // Releases the recycling cursor right away instead of waiting for garbage
+                // Releases a COM recycling cursor right away instead of waiting for garbage
                 // collection.
-                Marshal.FinalReleaseComObject(ftsSpatialFilter);
+                if (Marshal.IsComObject(ftsSpatialFilter))
+                    Marshal.FinalReleaseComObject(ftsSpatialFilter);
                 
                 if (geometryBag != null)
                 {

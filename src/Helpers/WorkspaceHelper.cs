@@ -5,7 +5,6 @@ using System.IO;
 using System.Reflection;
 using Microsoft.Win32;
 using ESRI.ArcGIS.ADF;
-using ESRI.ArcGIS.ADF.Connection.Local;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geometry;
 
@@ -65,12 +64,11 @@ namespace RUIANSearchAddin.Helpers
             // vytvorim instanci workspace
             if (!string.IsNullOrEmpty(workspaceFactory))
             {
-                // Type.GetTypeFromProgID returns null for an unregistered ProgID, and
-                // Activator.CreateInstance then throws.
-                Type t = Type.GetTypeFromProgID(workspaceFactory);
+                // CreateObject activates the factory by its ProgID and throws for an unregistered
+                // one.
                 // OpenFromFile runs twice, once for the Exists check and once for the result, so
                 // every successful call opens the workspace two times.
-                IWorkspaceFactory aWorkspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(t);
+                IWorkspaceFactory aWorkspaceFactory = (IWorkspaceFactory)Microsoft.VisualBasic.Interaction.CreateObject(workspaceFactory);
 
                 // pokud se podari otevrit pracovni prostor, nastavim ho jako vystup
                 if (aWorkspaceFactory.OpenFromFile(workspaceFilePath, 0).Exists())
