@@ -73,6 +73,11 @@ namespace ESRI.ArcGIS.Carto
             _layers.Add(layer);
         }
 
+        public void ClearLayers()
+        {
+            _layers.Clear();
+        }
+
         /// <summary>The map has no group layers and no layer kinds to filter by, so every layer is listed.</summary>
         public IEnumLayer get_Layers(UID uid, bool recursive)
         {
