@@ -5,8 +5,9 @@ set -euo pipefail
 cd "$(dirname "$0")"
 
 missing=()
-command -v mono >/dev/null || missing+=(mono-devel)
-[ -f /usr/share/postgresql/15/extension/postgis.control ] || missing+=(postgresql-15-postgis-3)
+for package in mono-devel postgresql-15-postgis-3; do
+    dpkg -s "$package" >/dev/null 2>&1 || missing+=("$package")
+done
 if [ ${#missing[@]} -gt 0 ]; then
     apt-get update
     DEBIAN_FRONTEND=noninteractive apt-get install -y "${missing[@]}"

@@ -59,7 +59,5 @@ namespace ESRI.ArcGIS.Desktop.AddIns
         {
             Dispose(true);
         }
-
-        internal IntPtr CreateChild() => OnCreateChild();
     }
 }

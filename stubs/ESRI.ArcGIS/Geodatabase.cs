@@ -13,7 +13,6 @@ namespace ESRI.ArcGIS.Geodatabase
 
     public enum esriConnectionDBMS
     {
-        esriDBMS_Unknown = 0,
         esriDBMS_Oracle = 1,
         esriDBMS_SQLServer = 3,
         esriDBMS_PostgreSQL = 5
@@ -26,7 +25,6 @@ namespace ESRI.ArcGIS.Geodatabase
 
     public enum esriSearchOrder
     {
-        esriSearchOrderSpatial = 0,
         esriSearchOrderAttribute = 1
     }
 

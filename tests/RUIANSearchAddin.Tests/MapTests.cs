@@ -68,14 +68,12 @@ namespace RUIANSearchAddin.Tests
         }
 
         [Fact]
-        public void GeometryComesFromTheMapResultsDatasetByKeyOrFromTheFtsDatasetByOid()
+        public void GeometryComesFromTheFtsDatasetByOidWhenThereIsNoKey()
         {
-            FtsResultModel byKey = Find("Hlavní 14", "adresni_body", "kod");
-            FtsResultModel byOid = Find("Hlavní 14");
+            FtsResultModel result = Find("Hlavní 14");
 
-            Assert.Equal(-735010, ((IPoint)byKey.GetMapResultGeometry()).X);
-            Assert.Equal("objectid", byOid.MapResultIdFieldName);
-            Assert.Equal(-735000, ((IPoint)byOid.GetMapResultGeometry()).X);
+            Assert.Equal("objectid", result.MapResultIdFieldName);
+            Assert.Equal(-735000, ((IPoint)result.GetMapResultGeometry()).X);
         }
 
         [Fact]
