@@ -69,9 +69,10 @@ namespace ESRI.ArcGIS.Geodatabase
             List<string> fields = string.IsNullOrWhiteSpace(subFields) || subFields.Trim() == "*"
                 ? new List<string>(_columns)
                 : subFields.Split(',').Select(f => f.Trim()).Where(f => f.Length > 0).ToList();
-            if (OIDFieldName.Length > 0 && new Fields(fields).FindField(OIDFieldName) == -1)
+            var selected = new Fields(fields);
+            if (OIDFieldName.Length > 0 && selected.FindField(OIDFieldName) == -1)
                 fields.Insert(0, OIDFieldName);
-            int shapeIndex = Shape == null ? -1 : new Fields(fields).FindField(Shape);
+            int shapeIndex = Shape == null ? -1 : selected.FindField(Shape);
 
             var definition = filter as IQueryFilterDefinition2;
             var sql = new StringBuilder("SELECT ");
@@ -101,7 +102,7 @@ namespace ESRI.ArcGIS.Geodatabase
                 foreach (object[] row in rows)
                     if (row[shapeIndex] != DBNull.Value)
                         row[shapeIndex] = GeometryClass.FromWkt((string)row[shapeIndex], ShapeSpatialReference);
-            return new Cursor(new Fields(fields), rows, Shape != null, shapeIndex);
+            return new Cursor(selected, rows, Shape != null, shapeIndex);
         }
     }
 
