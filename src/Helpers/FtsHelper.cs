@@ -23,6 +23,7 @@ namespace RUIANSearchAddin.Helpers
         /// </summary>
         public static bool TryGetFtsQueryTemplate(IDataset dataset, FtsDefinitionConfig ftsDefinition, out FtsConfigModel ftsQueryConfig)
         {
+            ICursor row = null;
             try
             {
                 IWorkspace2 ftsWorkspace = dataset.Workspace as IWorkspace2;
@@ -66,7 +67,7 @@ namespace RUIANSearchAddin.Helpers
                 IQueryFilter queryFilter = new QueryFilterClass();
                 queryFilter.SubFields = "*";
                 queryFilter.WhereClause = queryCfg;
-                ICursor row = ftsConfigTable.Search(queryFilter, true);
+                row = ftsConfigTable.Search(queryFilter, true);
                 IRow cfgRecord = row.NextRow();
                 if (cfgRecord == null)
                 {
@@ -137,6 +138,12 @@ namespace RUIANSearchAddin.Helpers
                 ftsQueryConfig = null;
                 return false;
             }
+            finally
+            {
+                // The config table's cursor is released on every path.
+                if (row != null && Marshal.IsComObject(row))
+                    Marshal.FinalReleaseComObject(row);
+            }
         }
 
         /// <summary>
@@ -191,7 +198,7 @@ namespace RUIANSearchAddin.Helpers
                     }
 
                     // close num token with . or ,
-                    tokenToSearch = Regex.Replace(tokenToSearch, @"/^(\d+)(,|\.)$/", "$1");
+                    tokenToSearch = Regex.Replace(tokenToSearch, @"^(\d+)(,|\.)$", "$1");
 
                     int number;
                     // NumberStyles.Any with the invariant culture also parses signs and thousands
@@ -367,6 +374,10 @@ namespace RUIANSearchAddin.Helpers
                         results.Add(ftsResult);
                         resultCount++;
                     }
+
+                    // Releases this dataset's cursor before the next dataset is searched.
+                    if (Marshal.IsComObject(featureCursor))
+                        Marshal.FinalReleaseComObject(featureCursor);
                 }
                 
             }

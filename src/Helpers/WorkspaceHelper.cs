@@ -141,9 +141,10 @@ namespace RUIANSearchAddin.Helpers
             // nastavim sql dotaz - predpokladam, ze chci ziskat hodnotu konkretniho policka zaznamu. kvuli tomu muze jit o cislo nebo o retezec
             string whereClause = string.Empty;
             int tryParseTmp;
-            // A value that parses as Int32 is written without quotes, so "007" becomes "= 7"; this
-            // also applies to a text field whose values are digits.
-            if (Int32.TryParse(fieldValue, out tryParseTmp))
+            // A value that parses as Int32 is written without quotes unless the field is a text
+            // field, so "007" in a text field stays '007'.
+            IField field = featureClass.Fields.get_Field(featureClass.Fields.FindField(fieldName));
+            if (field.Type != esriFieldType.esriFieldTypeString && Int32.TryParse(fieldValue, out tryParseTmp))
             {
                 whereClause = string.Format("{0} = {1}", fieldName, tryParseTmp);
             }

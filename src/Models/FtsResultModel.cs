@@ -83,9 +83,8 @@ namespace RUIANSearchAddin.Models
             }
             else
             {
-                // Assumes the FTS dataset is a feature class; a table here makes the cast null and
-                // throws.
-                MapResultIdFieldName = (ftsDatasetDefinition.FtsDataset as IFeatureClass).OIDFieldName;
+                // A feature class is also an ITable, so this serves a table and a feature class alike.
+                MapResultIdFieldName = (ftsDatasetDefinition.FtsDataset as ITable).OIDFieldName;
                 MapResultIdFieldValue = OidValue;
             }
         }

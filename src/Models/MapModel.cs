@@ -74,9 +74,10 @@ namespace RUIANSearchAddin.Models
                 //nacist int
                 int resFieldVal;
                 // Integer-looking values are written unquoted to suit numeric fields; anything
-                // else is quoted, with embedded apostrophes doubled. For O'Neil the clause becomes
-                // NAME = 'O''Neil'.
-                if (Int32.TryParse(ftsResult.MapResultIdFieldValue, out resFieldVal))
+                // else, and any value of a text field, is quoted, with embedded apostrophes
+                // doubled. For O'Neil the clause becomes NAME = 'O''Neil'.
+                IFields resultFields = featLayerResult.FeatureClass.Fields;
+                if (resultFields.get_Field(resultFields.FindField(ftsResult.MapResultIdFieldName)).Type != esriFieldType.esriFieldTypeString && Int32.TryParse(ftsResult.MapResultIdFieldValue, out resFieldVal))
                 {
                     whereClause = String.Format("{0} = {1}", ftsResult.MapResultIdFieldName, resFieldVal);
                 }

@@ -18,6 +18,13 @@ namespace ESRI.ArcGIS.Geodatabase
         esriDBMS_PostgreSQL = 5
     }
 
+    public enum esriFieldType
+    {
+        esriFieldTypeDouble = 3,
+        esriFieldTypeString = 4,
+        esriFieldTypeBlob = 8
+    }
+
     public enum esriSpatialRelEnum
     {
         esriSpatialRelIntersects = 1
@@ -88,6 +95,13 @@ namespace ESRI.ArcGIS.Geodatabase
     public interface IFields
     {
         int FindField(string Name);
+
+        IField get_Field(int Index);
+    }
+
+    public interface IField
+    {
+        esriFieldType Type { get; }
     }
 
     public interface ITable

@@ -11,14 +11,16 @@ using ESRI.ArcGIS.Geometry;
 
 namespace ESRI.ArcGIS.Geodatabase
 {
-    /// <summary>Field names, found regardless of case.</summary>
+    /// <summary>Field names, found regardless of case, and the table's field types.</summary>
     public class Fields : IFields
     {
         private readonly IList<string> _names;
+        private readonly IList<esriFieldType> _types;
 
-        internal Fields(IList<string> names)
+        internal Fields(IList<string> names, IList<esriFieldType> types = null)
         {
             _names = names;
+            _types = types;
         }
 
         public int FindField(string Name)
@@ -28,18 +30,32 @@ namespace ESRI.ArcGIS.Geodatabase
                     return i;
             return -1;
         }
+
+        public IField get_Field(int Index) => new Field(_types[Index]);
+    }
+
+    public class Field : IField
+    {
+        internal Field(esriFieldType type)
+        {
+            Type = type;
+        }
+
+        public esriFieldType Type { get; }
     }
 
     public class Table : IDataset, ITable
     {
         private readonly Workspace _workspace;
         private readonly List<string> _columns;
+        private readonly List<esriFieldType> _types;
 
-        internal Table(Workspace workspace, string browseName, List<string> columns)
+        internal Table(Workspace workspace, string browseName, List<string> columns, List<esriFieldType> types)
         {
             _workspace = workspace;
             BrowseName = browseName;
             _columns = columns;
+            _types = types;
         }
 
         public string BrowseName { get; }
@@ -48,7 +64,7 @@ namespace ESRI.ArcGIS.Geodatabase
 
         public virtual esriDatasetType Type => esriDatasetType.esriDTTable;
 
-        public IFields Fields => new Fields(_columns);
+        public IFields Fields => new Fields(_columns, _types);
 
         public int FindField(string Name) => Fields.FindField(Name);
 
@@ -108,8 +124,8 @@ namespace ESRI.ArcGIS.Geodatabase
 
     public class FeatureClass : Table, IFeatureClass, IGeoDataset
     {
-        internal FeatureClass(Workspace workspace, string browseName, List<string> columns, string shapeFieldName, int srid, string geometryType)
-            : base(workspace, browseName, columns)
+        internal FeatureClass(Workspace workspace, string browseName, List<string> columns, List<esriFieldType> types, string shapeFieldName, int srid, string geometryType)
+            : base(workspace, browseName, columns, types)
         {
             ShapeFieldName = shapeFieldName;
             SpatialReference = new SpatialReferenceClass(srid);

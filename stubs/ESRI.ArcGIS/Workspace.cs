@@ -114,12 +114,15 @@ AND NOT EXISTS (SELECT 1 FROM pg_depend d WHERE d.classid = 'pg_class'::regclass
             if (table.Count == 0)
                 throw new ArgumentException("Table not found: " + Name);
 
-            List<string> columns = Query("SELECT attname::text FROM pg_attribute WHERE attrelid = to_regclass(@name) AND attnum > 0 AND NOT attisdropped ORDER BY attnum", ("name", Name))
-                .ConvertAll(column => (string)column[0]);
+            List<object[]> attributes = Query("SELECT a.attname::text, t.typcategory::text FROM pg_attribute a JOIN pg_type t ON t.oid = a.atttypid WHERE a.attrelid = to_regclass(@name) AND a.attnum > 0 AND NOT a.attisdropped ORDER BY a.attnum", ("name", Name));
+            List<string> columns = attributes.ConvertAll(column => (string)column[0]);
+            // PostgreSQL's string types are text fields, its numeric types numbers, the rest blobs.
+            List<esriFieldType> types = attributes.ConvertAll(column => (string)column[1] == "S" ? esriFieldType.esriFieldTypeString
+                : (string)column[1] == "N" ? esriFieldType.esriFieldTypeDouble : esriFieldType.esriFieldTypeBlob);
             object[] info = table[0];
             if (info[1] == DBNull.Value)
-                return new Table(this, (string)info[0], columns);
-            return new FeatureClass(this, (string)info[0], columns, (string)info[1], Convert.ToInt32(info[2]), (string)info[3]);
+                return new Table(this, (string)info[0], columns, types);
+            return new FeatureClass(this, (string)info[0], columns, types, (string)info[1], Convert.ToInt32(info[2]), (string)info[3]);
         }
 
         public IFeatureClass OpenFeatureClass(string Name)

@@ -35,15 +35,18 @@ INSERT INTO ruian.obce (kod, shape) VALUES
 CREATE TABLE ruian.adresni_body (objectid serial PRIMARY KEY, kod integer, shape geometry(Point, 5514));
 INSERT INTO ruian.adresni_body (kod, shape) VALUES
     (1003, 'SRID=5514;POINT(-595010 -1160010)'), (1001, 'SRID=5514;POINT(-745010 -1045010)'), (1002, 'SRID=5514;POINT(-735010 -1045010)');
-CREATE TABLE ruian.budovy (objectid serial PRIMARY KEY, adresa text, shape geometry(Polygon, 5514));
-INSERT INTO ruian.budovy (adresa, shape) VALUES
-    ('Café O''Neill 7, Praha', 'SRID=5514;POLYGON((-744100 -1044200, -743900 -1044200, -743900 -1043800, -744100 -1043800, -744100 -1044200))');
+CREATE TABLE ruian.budovy (objectid serial PRIMARY KEY, adresa text, cislo text, shape geometry(Polygon, 5514));
+INSERT INTO ruian.budovy (adresa, cislo, shape) VALUES
+    ('Café O''Neill 7, Praha', '007', 'SRID=5514;POLYGON((-744100 -1044200, -743900 -1044200, -743900 -1043800, -744100 -1043800, -744100 -1044200))');
 INSERT INTO ruian.adresni_mista (adresa, kod, shape) VALUES
     ('Hlavní 12, Praha', 1001, 'SRID=5514;POINT(-745000 -1045000)'),
     ('Hlavní 14, Praha', 1002, 'SRID=5514;POINT(-735000 -1045000)'),
     ('Hlavní 12, Brno', 1003, 'SRID=5514;POINT(-595000 -1160000)'),
     ('Nová 1, Praha', 1004, 'SRID=5514;POINT EMPTY'),
     ('Café O''Neill 7, Praha', 1005, 'SRID=5514;POINT(-744000 -1044000)');
+CREATE TABLE ruian.ulice (objectid serial PRIMARY KEY, nazev text, fts tsvector GENERATED ALWAYS AS (to_tsvector('simple', nazev)) STORED);
+INSERT INTO ruian.ulice (nazev) VALUES ('Hlavní'), ('Nová');
+INSERT INTO ruian.fts_config (table_name, field_name, config) SELECT 'ulice', field_name, config FROM ruian.fts_config;
 INSERT INTO ruian.fts_config (table_name, field_name, config) VALUES ('budovy', 'neexistuje', '{""where"": ""x""}'), ('obce', 'kod', '');";
 
         static Database()

@@ -90,6 +90,19 @@ namespace RUIANSearchAddin.Tests
         }
 
         [Fact]
+        public void TextKeyOfDigitsWithLeadingZerosFindsAndSelectsItsFeature()
+        {
+            FeatureLayerClass buildings = Layer("ruian.budovy");
+            var mapResults = new MapResultsDatasetConfig { DatasetName = "budovy", MapResultsToFtsKeyFieldName = "cislo" };
+            FtsDefinitionModel definition = Database.Load(Database.Definition("20", Database.Addresses(mapResults: mapResults, ftsToMapKey: "adresa")));
+            var result = new FtsResultModel(definition.FtsDatasets[0], "Café O'Neill 7, Praha", "5", "1005", "007");
+
+            Assert.Equal(-744100, result.GetMapResultGeometry().Envelope.XMin);
+            _map.SelectFeatureInMapResultsLayer(result);
+            Assert.Equal(new[] { 1 }, buildings.SelectedOids);
+        }
+
+        [Fact]
         public void MissingLayerIsReportedAndBrokenLayerThrows()
         {
             FtsResultModel result = Find("Hlavní 14", "adresni_body", "kod");

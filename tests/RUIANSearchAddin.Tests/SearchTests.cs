@@ -45,6 +45,17 @@ namespace RUIANSearchAddin.Tests
         }
 
         [Fact]
+        public void ResultsOfATableWithoutKeyAndItsNoResultRowAreKeyedByItsOid()
+        {
+            var streets = new FtsDatasetConfig { DatasetName = "ulice", FieldNameFts = "nazev", SearchStringReqs = "alpha" };
+            FtsDefinitionModel definition = Database.Load(Database.Definition("20", streets));
+
+            FtsResultModel result = Assert.Single(Search("Nová", definition));
+            Assert.Equal(new[] { "objectid", "2" }, new[] { result.MapResultIdFieldName, result.MapResultIdFieldValue });
+            Assert.Equal("-1", Assert.Single(Search("Neexistující", definition)).MapResultIdFieldValue);
+        }
+
+        [Fact]
         public void AlphanumericDatasetIsSkippedForTextWithoutDigitAndMaxLocationsCapsAllDatasets()
         {
             FtsDefinitionModel definition = Database.Load(Database.Definition("3", Database.Addresses("alphanumeric"), Database.Addresses()));
