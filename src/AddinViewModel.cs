@@ -435,7 +435,7 @@ namespace RUIANSearchAddin
                 SearchResults = Helpers.FtsHelper.Search(TextToSearch, CurrentFtsDefinition, CurrentFtsDefinition.MinChars, CurrentFtsDefinition.MaxLocations);
             }
             else
-                Messenger.Default.Send<UserMessage>(new UserMessage(string.Format("Nastavte, co se má hledat."), "", UserMessageType.Info));
+                Messenger.Default.Send<UserMessage>(new UserMessage("Nastavte, co se má hledat.", "", UserMessageType.Info));
 
         }
         #endregion

@@ -109,7 +109,7 @@ namespace RUIANSearchAddin.Helpers
                         ftsFieldIdx = datasetTable.Fields.FindField(ftsAttributeName);
                         if (ftsFieldIdx == -1)
                         {
-                            throw new Exception(String.Format("Vynechávám dataset {0}, pole {1} nebylo v tomto datasetu nalezeno.", ftsTableName, ftsAttributeName, ftsTableName));
+                            throw new Exception(String.Format("Vynechávám dataset {0}, pole {1} nebylo v tomto datasetu nalezeno.", ftsTableName, ftsAttributeName));
                         }
                     }
                     else
@@ -179,12 +179,9 @@ namespace RUIANSearchAddin.Helpers
                 // "12" and "3"; empty tokens from repeated separators are skipped below.
                 String[] tokens = textToParse.Split(new char[] {' ', '/', ','});
                 List<String> orderList = new List<String>();
-                int tokenCount = 0;
 
                 foreach (String token in tokens)
                 {
-                    tokenCount++;
-
                     string tokenToSearch = token.Trim();
                     if (String.IsNullOrEmpty(tokenToSearch) && tokenToSearch.Trim().Length == 0)
                         continue;
@@ -437,7 +434,6 @@ namespace RUIANSearchAddin.Helpers
                 if (geometryBag != null)
                 {
                     topoResult.ConstructUnion(geometryBag as IEnumGeometry);
-                    IPolygon ftsSpatialFilterPolygon = (IPolygon) topoResult;
                 }
             } catch (Exception ex)
             {
@@ -446,7 +442,7 @@ namespace RUIANSearchAddin.Helpers
             }
             // An empty union, also after an error, gives null, and callers read null as no spatial
             // filter.
-            return (!(topoResult as IGeometry).IsEmpty) ? (topoResult as IGeometry) : null; ;
+            return (!(topoResult as IGeometry).IsEmpty) ? (topoResult as IGeometry) : null;
         }
 
         #endregion
