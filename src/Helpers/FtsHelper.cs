@@ -23,7 +23,7 @@ namespace RUIANSearchAddin.Helpers
         /// </summary>
         public static bool TryGetFtsQueryTemplate(IDataset dataset, FtsDefinitionConfig ftsDefinition, out FtsConfigModel ftsQueryConfig)
         {
-            ICursor row = null;
+            ICursor cfgCursor = null;
             try
             {
                 IWorkspace2 ftsWorkspace = dataset.Workspace as IWorkspace2;
@@ -67,8 +67,8 @@ namespace RUIANSearchAddin.Helpers
                 IQueryFilter queryFilter = new QueryFilterClass();
                 queryFilter.SubFields = "*";
                 queryFilter.WhereClause = queryCfg;
-                row = ftsConfigTable.Search(queryFilter, true);
-                IRow cfgRecord = row.NextRow();
+                cfgCursor = ftsConfigTable.Search(queryFilter, true);
+                IRow cfgRecord = cfgCursor.NextRow();
                 if (cfgRecord == null)
                 {
                     throw new Exception(String.Format("Vynechávám dataset {0}, ve FTS konfigurační tabulce chybí konfigurace pro tento dataset.", ftsTableName));
@@ -141,8 +141,8 @@ namespace RUIANSearchAddin.Helpers
             finally
             {
                 // The config table's cursor is released on every path.
-                if (row != null && Marshal.IsComObject(row))
-                    Marshal.FinalReleaseComObject(row);
+                if (cfgCursor != null && Marshal.IsComObject(cfgCursor))
+                    Marshal.FinalReleaseComObject(cfgCursor);
             }
         }
 
@@ -356,17 +356,17 @@ namespace RUIANSearchAddin.Helpers
                     while ((foundRow = featureCursor.NextRow()) != null &&
                            resultCount < maxResults)
                     {
-                        string resultVlastnost = Convert.ToString(foundRow.get_Value(featureCursor.FindField(ftsDataset.FieldNameFts)));
+                        string resultFtsFieldValue = Convert.ToString(foundRow.get_Value(featureCursor.FindField(ftsDataset.FieldNameFts)));
                         string resultOid = Convert.ToString(foundRow.get_Value(featureCursor.FindField(ftsTable.OIDFieldName)));
-                        string resultAdrmistoKod = string.Empty;
+                        string resultIdValue = string.Empty;
                         if (!string.IsNullOrEmpty(ftsDataset.FieldNameUrlId))
-                            resultAdrmistoKod = Convert.ToString(foundRow.get_Value(featureCursor.FindField(ftsDataset.FieldNameUrlId)));
+                            resultIdValue = Convert.ToString(foundRow.get_Value(featureCursor.FindField(ftsDataset.FieldNameUrlId)));
                         
                         string resultFtsToMapKey = string.Empty;
                         if (!string.IsNullOrEmpty(ftsDataset.FtsToMapResultsKeyFieldName))
                             resultFtsToMapKey = Convert.ToString(foundRow.get_Value(featureCursor.FindField(ftsDataset.FtsToMapResultsKeyFieldName)));
 
-                        FtsResultModel ftsResult = new FtsResultModel(ftsDataset, resultVlastnost, resultOid, resultAdrmistoKod, resultFtsToMapKey);
+                        FtsResultModel ftsResult = new FtsResultModel(ftsDataset, resultFtsFieldValue, resultOid, resultIdValue, resultFtsToMapKey);
                          
                         results.Add(ftsResult);
                         resultCount++;
@@ -411,7 +411,7 @@ namespace RUIANSearchAddin.Helpers
                     WhereClause = String.Format("{0} IN ({1})", fieldName, fieldValues)
                 };
 
-                IFeatureCursor ftsSpatialFilter = datasetFeatClass.Search(queryFilter, true);
+                IFeatureCursor featureCursor = datasetFeatClass.Search(queryFilter, true);
                 IGeometry geometryBag = new GeometryBagClass();
                 IGeoDataset geoDataset = datasetFeatClass as IGeoDataset;
                 // The bag takes the feature class's spatial reference so the union is built in a
@@ -420,7 +420,7 @@ namespace RUIANSearchAddin.Helpers
                 IGeometryCollection geometryCollection = geometryBag as IGeometryCollection;
 
                 IFeature feat = null;
-                while ((feat = ftsSpatialFilter.NextFeature()) != null) 
+                while ((feat = featureCursor.NextFeature()) != null) 
                 {
                     if (feat.ShapeCopy != null && !feat.ShapeCopy.IsEmpty)
                         geometryCollection.AddGeometry(feat.ShapeCopy, Type.Missing, Type.Missing);
@@ -428,8 +428,8 @@ namespace RUIANSearchAddin.Helpers
 
                 // Releases a COM recycling cursor right away instead of waiting for garbage
                 // collection.
-                if (Marshal.IsComObject(ftsSpatialFilter))
-                    Marshal.FinalReleaseComObject(ftsSpatialFilter);
+                if (Marshal.IsComObject(featureCursor))
+                    Marshal.FinalReleaseComObject(featureCursor);
                 
                 if (geometryBag != null)
                 {

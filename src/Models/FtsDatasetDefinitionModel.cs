@@ -93,14 +93,14 @@ namespace RUIANSearchAddin.Models
         /// <summary>
         /// Inicializuje definici FTS datasetu ze zadanych parametru. 
         /// </summary>
-        public FtsDatasetDefinitionModel(IDataset ftsDataset, string fieldNameFts, string fieldNameRelToMapResultsDataset, IDataset mapResultsDataset, string fieldNameRelToFtsDataset, FtsConfigModel ftsQueryTemplate, string SearchStringReqs, string goToUrl, string goToUrlLabel, string fieldNameUrlId)
+        public FtsDatasetDefinitionModel(IDataset ftsDataset, string fieldNameFts, string fieldNameRelToMapResultsDataset, IDataset mapResultsDataset, string fieldNameRelToFtsDataset, FtsConfigModel ftsQueryTemplate, string searchStringReqs, string goToUrl, string goToUrlLabel, string fieldNameUrlId)
         {
             // The parameter order differs from the property order: the relation field comes before
             // the map dataset, and the query config comes before the search-string rules.
             this.FtsDataset = ftsDataset;
             this.FieldNameFts = fieldNameFts;
             this.FtsQueryConfig = ftsQueryTemplate;
-            this.SearchStringReqs = SearchStringReqs;
+            this.SearchStringReqs = searchStringReqs;
             this.GoToUrl = goToUrl;
             this.GoToUrlLabel = goToUrlLabel;
             this.FieldNameUrlId = fieldNameUrlId;

@@ -82,7 +82,7 @@ namespace RUIANSearchAddin.Models
                 List<FtsDatasetDefinitionModel> ftsDatasets = new List<FtsDatasetDefinitionModel>();
                 FtsDatasetDefinitionModel ftsDatasetDefinitionModel;
                 IDataset ftsDSet, mapResultsDatasetLocal;
-                string ftsToMapResultsKeyFieldName, fieldNameUrlId, goToUrl, goToUrlLabel;
+                string mapResultsToFtsKeyFieldName, fieldNameUrlId, goToUrl, goToUrlLabel;
                 // A null FtsDatasets list throws here and is caught below, so the whole definition
                 // is rejected.
                 foreach (FtsDatasetConfig ftsDataset in ftsDefinition.FtsDatasets)
@@ -105,8 +105,8 @@ namespace RUIANSearchAddin.Models
 
                     //vazebni pole mezi FTS FC a Map Results
                     if (String.IsNullOrEmpty(ftsDataset.FieldNameFts)) { throw new Exception(String.Format("Fts pole pro dataset {0} není v konfiguračním souboru definováno.", ftsDataset.DatasetName)); }
-                    ftsToMapResultsKeyFieldName = string.Empty;
-                    if (ftsDataset.MapResultsDataset != null) { ftsToMapResultsKeyFieldName = ftsDataset.MapResultsDataset.MapResultsToFtsKeyFieldName; }
+                    mapResultsToFtsKeyFieldName = string.Empty;
+                    if (ftsDataset.MapResultsDataset != null) { mapResultsToFtsKeyFieldName = ftsDataset.MapResultsDataset.MapResultsToFtsKeyFieldName; }
                     fieldNameUrlId = string.Empty;
                     if (!string.IsNullOrEmpty(ftsDataset.FieldNameUrlId)) { fieldNameUrlId = ftsDataset.FieldNameUrlId; }
                     goToUrl = string.Empty;
@@ -120,7 +120,7 @@ namespace RUIANSearchAddin.Models
                     // list can be shorter than the configured one or empty.
                     if (FtsHelper.TryGetFtsQueryTemplate(ftsDSet, ftsDefinition, out ftsConfigModel))
                     {
-                        ftsDatasetDefinitionModel = new FtsDatasetDefinitionModel(ftsDSet, ftsDataset.FieldNameFts, ftsDataset.FtsToMapResultsKeyFieldName, mapResultsDatasetLocal, ftsToMapResultsKeyFieldName, ftsConfigModel, ftsDataset.SearchStringReqs, goToUrl, goToUrlLabel, fieldNameUrlId);
+                        ftsDatasetDefinitionModel = new FtsDatasetDefinitionModel(ftsDSet, ftsDataset.FieldNameFts, ftsDataset.FtsToMapResultsKeyFieldName, mapResultsDatasetLocal, mapResultsToFtsKeyFieldName, ftsConfigModel, ftsDataset.SearchStringReqs, goToUrl, goToUrlLabel, fieldNameUrlId);
                         ftsDatasets.Add(ftsDatasetDefinitionModel);
                     }
 

@@ -37,8 +37,8 @@ namespace RUIANSearchAddin.Models
 
             ILayer hitLayer = null;
             IMxDocument mxDocument = ArcMap.Application.Document as IMxDocument;
-            IMap activeView = mxDocument.FocusMap;
-            IEnumLayer enumLayer = activeView.get_Layers(null, true);
+            IMap map = mxDocument.FocusMap;
+            IEnumLayer enumLayer = map.get_Layers(null, true);
             ILayer tmpLayer = null;
             while ((tmpLayer = enumLayer.Next()) != null)
             {
