@@ -9,7 +9,7 @@ namespace RUIANSearchAddin.Models
     /// </summary>
     public class AddInConfig
     {
-        [JsonProperty("resDoubleClick")] // treba PanZoomFlash, ZoomTo, nepouzito, cokoli jineho -> ZoomTo
+        [JsonProperty("resDoubleClick")] // panFlash, panSelect, zoomFlash, zoomSelect; nezadano, cokoli jineho -> panFlash
         public string ResDoubleClick { get; set; }
 
         [JsonProperty("ftsDefinitions")]
