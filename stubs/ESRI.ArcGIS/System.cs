@@ -25,7 +25,7 @@ namespace ESRI.ArcGIS.esriSystem
 
 namespace ESRI.ArcGIS.ADF
 {
-    /// <summary>Releases the objects it manages when disposed: COM objects through Marshal, others through IDisposable.</summary>
+    /// <summary>Releases the COM objects it manages when disposed; other objects are left to the garbage collector.</summary>
     public class ComReleaser : IDisposable
     {
         private readonly List<object> _objects = new List<object>();
@@ -38,10 +38,7 @@ namespace ESRI.ArcGIS.ADF
         public void Dispose()
         {
             foreach (object o in _objects)
-            {
                 if (o != null && Marshal.IsComObject(o)) Marshal.FinalReleaseComObject(o);
-                else (o as IDisposable)?.Dispose();
-            }
             _objects.Clear();
         }
     }
